@@ -39,8 +39,8 @@ namespace MilaLia.Comunicacoes.Hub.API
                 if (initialized)
                     return;
 
-                SQL.SetConnectionString(MilaLia.Core.Shared.BdItem.CommunicationsHub, identCnn);
-                SQL.SetConnectionString(MilaLia.Core.Shared.BdItem.Images, imagensCnn);
+                SQL.SetConnectionString(MilaLia.Core.Shared.BdItem.CnnSiso, identCnn);
+                SQL.SetConnectionString(MilaLia.Core.Shared.BdItem.CentralDB, imagensCnn);
                 UpdateBase.RunMigrations();
 
                 // Set only after the migrations return, so a failed migration leaves the flag

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MilaLia.Comunicacoes.Hub.DAL;
+using SisoDb;
 using Domain = MilaLia.Comunicacoes.Hub.Domain;
 
 namespace MilaLia.Comunicacoes.Hub.API.V1
@@ -90,6 +91,18 @@ namespace MilaLia.Comunicacoes.Hub.API.V1
             // Only records marked deleted, so this and the non-deleted overload never return the
             // same record.
             return CarregarRegistosComunicacao(sistemaCliente, ids, true);
+        }
+
+        /// <summary>
+        /// Carrega os registos de comunicação com os ids dados, do sistema cliente, cujo Apagado é igual a apagado.
+        /// </summary>
+        private static List<Domain.RegistoComunicacaoV1> CarregarRegistosComunicacao(string sistemaCliente, IEnumerable<int> ids, bool apagado)
+        {
+            using (var session = DB.GetSession())
+            {
+                return session.Query<Domain.RegistoComunicacaoV1>()
+                        .Where(r => r.Id.QxIn(ids.ToArray()) && r.Apagado == apagado && r.SistemaCliente == sistemaCliente).ToList();
+            }
         }
 
 

@@ -28,9 +28,33 @@ namespace MilaLia.Comunicacoes.Hub.API.V1
             this.MarcarRegistosComunicacaoComoEnviados(sistemaCliente, new[] { id }, dataEnvio, user);
         }
 
+        public void MarcarRegistosComunicacaoComoEnviados(string sistemaCliente, IEnumerable<int> ids, DateTime dataEnvio, string user)
+        {
+            if (ids == null || ids.Count() == 0)
+                return;
+
+            using (var session = DB.GetSession())
+            {
+                var registos = CarregarRegistos(session, sistemaCliente, ids);
+                registos.Apply(r => r.DataEnvio = dataEnvio);
+                registos.Apply(r => session.Update(r));
+            }
+        }
+
         public void ApagarRegistoComunicacao(string sistemaCliente, int id, string user)
         {
             this.ApagarRegistosComunicacao(sistemaCliente, new[] { id }, user);
+        }
+
+        public void ApagarRegistosComunicacao(string sistemaCliente, IEnumerable<int> ids, string user)
+        {
+            if (ids == null || ids.Count() == 0)
+                return;
+
+            using (var session = DB.GetSession())
+            {
+                MarcarComoApagados(session, CarregarRegistos(session, sistemaCliente, ids), user);
+            }
         }
 
         public void ApagarPacoteComunicacao(string sistemaCliente, string id, string user)
@@ -71,6 +95,27 @@ namespace MilaLia.Comunicacoes.Hub.API.V1
         public void RecuperarRegistoComunicacao(string sistemaCliente, int id, string user)
         {
             this.RecuperarRegistosComunicacao( sistemaCliente, new[] { id }, user);
+        }
+
+        public void RecuperarRegistosComunicacao(string sistemaCliente, IEnumerable<int> ids, string user)
+        {
+            if (ids == null || ids.Count() == 0)
+                return;
+
+            using (var session = DB.GetSession())
+            {
+                MarcarComoRecuperados(session, CarregarRegistos(session, sistemaCliente, ids), user);
+            }
+        }
+
+        /// <summary>
+        /// Os registos com os ids dados que pertencem ao sistema cliente.
+        /// </summary>
+        private static List<RegistoComunicacaoV1> CarregarRegistos(ISession session, string sistemaCliente, IEnumerable<int> ids)
+        {
+            return session.Query<RegistoComunicacaoV1>()
+                .Where((RegistoComunicacaoV1 r) => r.Id.QxIn(ids.ToArray()) && r.SistemaCliente == sistemaCliente)
+                .ToList();
         }
 
         public void RecuperarPacoteComunicacao(string sistemaCliente, string id, string user)
@@ -125,6 +170,7 @@ namespace MilaLia.Comunicacoes.Hub.API.V1
             var registo = new RegistoComunicacaoV1();
 
             registo.SistemaCliente = sistemaCliente;
+            registo.IdPacoteComunicacoes = Guid.NewGuid().ToString();
             registo.Assunto = c.Assunto;
             registo.ConteudoText = c.ConteudoText;
             registo.CriadoEm = DateTime.Now;
