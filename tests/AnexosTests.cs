@@ -5,17 +5,7 @@ namespace MilaLia.Comunicacoes.Hub.Tests
 {
     public class AnexosTests
     {
-        /// <summary>Job 3.</summary>
-        [Fact]
-        public void AssociarAnexoGuardaOConteudo()
-        {
-            var id = Hub.Registar("anexo-guardar");
-
-            Hub.Write().AssociarAnexoNaComunicacao("anexo-guardar", id, "carta d'ordem.pdf", new byte[] { 1, 2, 3 });
-
-            Assert.Equal(new byte[] { 1, 2, 3 }, Hub.Read().CarregarAnexo("anexo-guardar", id, "carta d'ordem.pdf"));
-        }
-
+        /// <summary>Job 3: recusado para o registo de outro sistema cliente.</summary>
         [Fact]
         public void AssociarAnexoRecusaRegistoDeOutroSistemaCliente()
         {
@@ -25,18 +15,19 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.Empty(Hub.Read().CarregarNomesAnexos("anexo-dono", id));
         }
 
+        /// <summary>Job 3: guarda o anexo, e recusa um nome já usado no mesmo registo.</summary>
         [Fact]
         public void AssociarAnexoRecusaNomeJaUsadoNoMesmoRegisto()
         {
             var id = Hub.Registar("anexo-nome");
             var outro = Hub.Registar("anexo-nome");
             var write = Hub.Write();
-            write.AssociarAnexoNaComunicacao("anexo-nome", id, "a.txt", new byte[] { 1 });
+            write.AssociarAnexoNaComunicacao("anexo-nome", id, "carta d'ordem.pdf", new byte[] { 1, 2, 3 });
 
-            Assert.Throws<Exception>(() => write.AssociarAnexoNaComunicacao("anexo-nome", id, "a.txt", new byte[] { 2 }));
-            write.AssociarAnexoNaComunicacao("anexo-nome", outro, "a.txt", new byte[] { 3 });
+            Assert.Throws<Exception>(() => write.AssociarAnexoNaComunicacao("anexo-nome", id, "carta d'ordem.pdf", new byte[] { 4 }));
+            write.AssociarAnexoNaComunicacao("anexo-nome", outro, "carta d'ordem.pdf", new byte[] { 5 });
 
-            Assert.Equal(new byte[] { 1 }, Hub.Read().CarregarAnexo("anexo-nome", id, "a.txt"));
+            Assert.Equal(new byte[] { 1, 2, 3 }, Hub.Read().CarregarAnexo("anexo-nome", id, "carta d'ordem.pdf"));
         }
 
         /// <summary>Job 4.</summary>
