@@ -5,7 +5,7 @@ namespace MilaLia.Comunicacoes.Hub.Tests
 {
     public class AnexosTests
     {
-        /// <summary>Job 3: recusado para o registo de outro sistema cliente.</summary>
+        /// <summary>Recusado para o registo de outro sistema cliente.</summary>
         [Fact]
         public void AssociarAnexoRecusaRegistoDeOutroSistemaCliente()
         {
@@ -15,7 +15,7 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.Empty(Hub.Read().CarregarNomesAnexos("anexo-dono", id));
         }
 
-        /// <summary>Job 3: guarda o anexo, e recusa um nome já usado no mesmo registo.</summary>
+        /// <summary>Guarda o anexo, e recusa um nome já usado no mesmo registo.</summary>
         [Fact]
         public void AssociarAnexoRecusaNomeJaUsadoNoMesmoRegisto()
         {
@@ -30,7 +30,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, Hub.Read().CarregarAnexo("anexo-nome", id, "carta d'ordem.pdf"));
         }
 
-        /// <summary>Job 4.</summary>
         [Fact]
         public void CarregarNomesAnexosDaComunicacao()
         {
@@ -44,7 +43,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.Equal(new[] { "a.txt", "b.txt" }, Hub.Read().CarregarNomesAnexos("anexo-nomes", id));
         }
 
-        /// <summary>Job 5.</summary>
         [Fact]
         public void CarregarAnexosNaOrdemDosNomes()
         {
@@ -56,7 +54,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.Equal(new[] { new byte[] { 1 }, new byte[] { 2, 2 } }, Hub.Read().CarregarAnexos("anexo-todos", id));
         }
 
-        /// <summary>Job 6.</summary>
         [Fact]
         public void CarregarAnexoPorNome()
         {

@@ -12,7 +12,7 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             return Hub.Read().CarregarRegistoComunicacao(sistemaCliente, id).IdPacoteComunicacoes;
         }
 
-        /// <summary>Job 10: apagar um pacote esconde os seus registos e deixa o outro.</summary>
+        /// <summary>Apagar um pacote esconde os seus registos e deixa o outro.</summary>
         [Fact]
         public void ApagarPacotes()
         {
@@ -30,7 +30,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.Single(read.CarregarRegistosPorPacote("pacote-apagar", c));
         }
 
-        /// <summary>Job 11.</summary>
         [Fact]
         public void RecuperarPacotes()
         {
@@ -47,7 +46,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.All(new[] { a, b, c }, p => Assert.Single(read.CarregarRegistosPorPacote("pacote-recuperar", p)));
         }
 
-        /// <summary>Job 14.</summary>
         [Fact]
         public void CarregarRegistosPorPacote()
         {
@@ -59,7 +57,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.Empty(Hub.Read().CarregarRegistosPorPacote("pacote-alheio", pacote));
         }
 
-        /// <summary>Job 16.</summary>
         [Fact]
         public void CarregarPacotesPorEmissor()
         {

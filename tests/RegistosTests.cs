@@ -7,7 +7,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
 {
     public class RegistosTests
     {
-        /// <summary>Job 2.</summary>
         [Fact]
         public void RegistarComunicacaoGuardaOQueFoiDado()
         {
@@ -33,7 +32,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.NotEqual(registo.IdPacoteComunicacoes, Hub.Read().CarregarRegistoComunicacao("registar", outro).IdPacoteComunicacoes);
         }
 
-        /// <summary>Job 7.</summary>
         [Fact]
         public void MarcarRegistosComoEnviados()
         {
@@ -49,7 +47,7 @@ namespace MilaLia.Comunicacoes.Hub.Tests
                 Hub.Read().CarregarRegistosComunicacao("enviados", new[] { a, b, c }).Select(r => r.DataEnvio));
         }
 
-        /// <summary>Job 8: um registo de outro sistema cliente, entre os ids, fica como estava.</summary>
+        /// <summary>Um registo de outro sistema cliente, entre os ids, fica como estava.</summary>
         [Fact]
         public void ApagarRegistos()
         {
@@ -66,7 +64,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.False(Hub.Read().CarregarRegistoComunicacao("apagar-outro", alheio).Apagado);
         }
 
-        /// <summary>Job 9.</summary>
         [Fact]
         public void RecuperarRegistos()
         {
@@ -84,7 +81,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.All(registos, r => Assert.Null(r.ApagadoEm));
         }
 
-        /// <summary>Job 12.</summary>
         [Fact]
         public void CarregarRegistosPorId()
         {
@@ -99,7 +95,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.Null(read.CarregarRegistoComunicacao("carregar", alheio));
         }
 
-        /// <summary>Job 13.</summary>
         [Fact]
         public void CarregarRegistosApagadosPorId()
         {
@@ -116,7 +111,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.Null(read.CarregarRegistoComunicacaoApagado("apagados-outro", a));
         }
 
-        /// <summary>Job 15.</summary>
         [Fact]
         public void CarregarRegistosPorEmissor()
         {
@@ -132,7 +126,6 @@ namespace MilaLia.Comunicacoes.Hub.Tests
             Assert.Equal(new[] { fevereiro }, read.CarregarRegistosPorEmissor("emissor", 3, false, new DateTime(2026, 2, 1), new DateTime(2026, 2, 1)).Select(r => r.Id));
         }
 
-        /// <summary>Job 17.</summary>
         [Fact]
         public void EncontrarMeioPelaDesignacao()
         {

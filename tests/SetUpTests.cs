@@ -6,7 +6,7 @@ namespace MilaLia.Comunicacoes.Hub.Tests
 {
     public class SetUpTests
     {
-        /// <summary>Job 1: a construção prepara as bases; depois de ResetInitialization volta a fazê-lo nas novas.</summary>
+        /// <summary>A construção prepara as bases; depois de ResetInitialization volta a fazê-lo nas novas.</summary>
         [Fact]
         public void ConstrucaoCorreMigracoesNasConnectionStringsDadas()
         {
