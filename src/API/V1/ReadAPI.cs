@@ -228,7 +228,7 @@ namespace MilaLia.Comunicacoes.Hub.API.V1
             // The client system filter is always applied, whatever query the caller built.
             query = query.Where(r => r.Apagado == apagado && r.SistemaCliente == sistemaCliente);
 
-            return query.ToList().ToList();
+            return query.ToList();
         }
 
         /// <summary>
@@ -244,7 +244,7 @@ namespace MilaLia.Comunicacoes.Hub.API.V1
         {
             // Deleted records never become packages. The Meio string stored on each record is
             // mapped back to its MeioComunicacao.
-            var pactoes = AplicarInicioFimDevolverRegistos(query, sistemaCliente, false, inicio, fim)
+            var pacotes = AplicarInicioFimDevolverRegistos(query, sistemaCliente, false, inicio, fim)
                 .Select(c => new Domain.Pacote
                 {
                     Id = c.IdPacoteComunicacoes,
@@ -256,7 +256,7 @@ namespace MilaLia.Comunicacoes.Hub.API.V1
 
             // Several records that share one package id become one Pacote only when Pacote
             // equality treats them as equal. Otherwise each record gives its own entry.
-            return pactoes.Distinct().ToList();
+            return pacotes.Distinct().ToList();
         }
     }
 
