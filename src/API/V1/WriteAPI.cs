@@ -75,7 +75,7 @@ namespace MilaLia.Comunicacoes.Hub.API.V1
             {
                 // Filtering by SistemaCliente as well as package id means a client system can only
                 // mark records that carry its own name.
-                var registos = session.Query<RegistoComunicacaoV1>().Where((RegistoComunicacaoV1 r) => r.IdPacoteComunicacoes.QxIn(ids.ToArray()) && r.SistemaCliente == sistemaCliente).ToList();
+                var registos = session.Query<RegistoComunicacaoV1>().Where(r => r.IdPacoteComunicacoes.QxIn(ids.ToArray()) && r.SistemaCliente == sistemaCliente).ToList();
                 MarcarComoApagados(session, registos, user);
             }
         }
@@ -114,7 +114,7 @@ namespace MilaLia.Comunicacoes.Hub.API.V1
         private static List<RegistoComunicacaoV1> CarregarRegistos(ISession session, string sistemaCliente, IEnumerable<int> ids)
         {
             return session.Query<RegistoComunicacaoV1>()
-                .Where((RegistoComunicacaoV1 r) => r.Id.QxIn(ids.ToArray()) && r.SistemaCliente == sistemaCliente)
+                .Where(r => r.Id.QxIn(ids.ToArray()) && r.SistemaCliente == sistemaCliente)
                 .ToList();
         }
 
@@ -135,7 +135,7 @@ namespace MilaLia.Comunicacoes.Hub.API.V1
             using (var session = DB.GetSession())
             {
                 var registos = session.Query<RegistoComunicacaoV1>()
-                    .Where((RegistoComunicacaoV1 r) => r.IdPacoteComunicacoes.QxIn(ids.ToArray()) && r.SistemaCliente == sistemaCliente)
+                    .Where(r => r.IdPacoteComunicacoes.QxIn(ids.ToArray()) && r.SistemaCliente == sistemaCliente)
                     .ToList();
 
                 MarcarComoRecuperados(session, registos, user);
@@ -165,24 +165,22 @@ namespace MilaLia.Comunicacoes.Hub.API.V1
         /// </summary>
         public int RegistarComunicacao(string sistemaCliente, NovoRegistoComunicacao comunicacao)
         {
-            var c = comunicacao;
-
             var registo = new RegistoComunicacaoV1();
 
             registo.SistemaCliente = sistemaCliente;
             registo.IdPacoteComunicacoes = Guid.NewGuid().ToString();
-            registo.Assunto = c.Assunto;
-            registo.ConteudoText = c.ConteudoText;
+            registo.Assunto = comunicacao.Assunto;
+            registo.ConteudoText = comunicacao.ConteudoText;
             registo.CriadoEm = DateTime.Now;
-            registo.DataComunicacao = c.DataComunicacao;
-            registo.DataEnvio = c.DataEnvio;
-            registo.EmissorUserId = c.EmissorUserId;
-            registo.EnderecoEmissao = c.EnderecoEmissao;
+            registo.DataComunicacao = comunicacao.DataComunicacao;
+            registo.DataEnvio = comunicacao.DataEnvio;
+            registo.EmissorUserId = comunicacao.EmissorUserId;
+            registo.EnderecoEmissao = comunicacao.EnderecoEmissao;
             // Only the designation text is stored, so reading it back needs MeioComunicacao.Find
             // to get the object again.
-            registo.Meio = c.MeioEnvio.Designacao;
-            registo.PerfisDeEmissao = c.PerfisDeEmissao;
-            registo.Receptores = c.Receptores;
+            registo.Meio = comunicacao.MeioEnvio.Designacao;
+            registo.PerfisDeEmissao = comunicacao.PerfisDeEmissao;
+            registo.Receptores = comunicacao.Receptores;
 
             using (var session = DB.GetSession())
             {
